@@ -1,0 +1,51 @@
+using UnityEngine;
+using DoubleRaschel;
+
+public class ProgramManager : MonoBehaviour
+{
+    public static ProgramManager mgr;
+    /// <summary>
+    /// Also names the screenshot subfolder, so it must be a valid directory name.
+    /// </summary>
+    public static string fileName = "ja";
+
+    [Header("Simulation")]
+    public Simulation simulation;
+
+    [Header("[UI Manager]")]
+    [SerializeField] 
+    private UIManager uiMgr;
+
+    private void Awake()
+    {
+        // Fixed 30 fps and a 1280x720 window match the full-screen rectangle used by the
+        // screenshot button.
+        Application.targetFrameRate = 30;
+        Screen.SetResolution(1280, 720, false);
+        
+        if (mgr == null)
+        {
+            mgr = this;
+        }
+        else if (mgr != this)
+        {
+            // The existing instance's object is destroyed but mgr is not reassigned, so mgr keeps
+            // pointing at the destroyed manager.
+            Destroy(mgr.gameObject);
+        }
+    }
+
+    private void Start()
+    {
+        simulation.InitializeData(fileName);
+        
+        // true means the design loaded; only then is the UI built for the project type.
+        if (UIManager.CantFindFile)
+            uiMgr.Initialize(simulation.project.environment.type, simulation.octopusSetParent.transform.position);                
+    }
+
+    private void Update()
+    {
+        uiMgr.Updated();
+    }
+}
