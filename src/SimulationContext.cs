@@ -112,7 +112,7 @@ public class SimulationContext
 
         //project がシミュレーション用データに横繰り返し回数と縦繰り返し回数を
         //反映していないため、このデータ構造体を反映
-        if (projectType == ProjectType.ProjectSinglePiece)
+        if (projectType == ProjectType.ProjectTricot)
         {
             arrWidth[0] = project.guidebar.complete_needle_front * oneRepeatX;
             for (int i = 0; i < project.guidebar.GetDrawEntries(BarFace.FaceFront).Count; ++i)
@@ -152,7 +152,7 @@ public class SimulationContext
 	/// integer division, a height not evenly divisible by the old factor loses its remainder.
 	/// </summary>
 	public void Set_RepeatCount(int x, int y) {
-		if (projectType == ProjectType.ProjectSinglePiece) {
+		if (projectType == ProjectType.ProjectTricot) {
             arrWidth[0] /= oneRepeatX;
 		} else if (projectType == ProjectType.ProjectDoubleRaschel) {
             arrWidth[0] /= oneRepeatX;
@@ -168,7 +168,7 @@ public class SimulationContext
         oneRepeatX = x;
         oneRepeatY = y;
 
-		if (projectType == ProjectType.ProjectSinglePiece) {
+		if (projectType == ProjectType.ProjectTricot) {
             arrWidth[0] *= oneRepeatX;
 		} else if (projectType == ProjectType.ProjectDoubleRaschel) {
             arrWidth[0] *= oneRepeatX;

@@ -188,7 +188,7 @@ public class SimulationRender
         for (int i2 = 0; i2 < octo.ListOfLeg.Count; i2++)
         {
             l = octo.ListOfLeg[i2];
-            if (l.ls == LEG_STATE.NONE) continue;
+            if (l.ls == LEG_STATE.NO_LEG) continue;
             if (l.isTransParent) continue;
             Octopus lastOne = OctoSet.GetOctopus(l.link.x, l.link.y);
             float fLastX = OctoSet.FindRealPosX(lastOne, l.link.x);
@@ -269,7 +269,7 @@ public class SimulationRender
         for (int i4 = 0; i4 < octo.ListOfSLeg.Count; i4++)
         {
             SLEG now = octo.ListOfSLeg[i4];
-            if (now.ls == LEG_STATE.NONE) continue;
+            if (now.ls == LEG_STATE.NO_LEG) continue;
             if (now.isTransParent) continue;
             Octopus lastOne = OctoSet.GetOctopus(now.link.x, now.link.y);
             Octopus lastOneBefore = OctoSet.GetOctopus(now.link.x - 1, now.link.y);

@@ -189,7 +189,7 @@ namespace DoubleRaschel
                 leg = octo.ListOfLeg[i];
 
                 //結んでいない触手は剛体とみなす
-                if (leg.ls == LEG_STATE.NONE)
+                if (leg.ls == LEG_STATE.NO_LEG)
                 {
                     continue;
                 }
@@ -433,7 +433,7 @@ namespace DoubleRaschel
                 leg = octo.ListOfLeg[i];
 
                 //結んでいない触手は剛体とみなす
-                if (leg.ls == LEG_STATE.NONE)
+                if (leg.ls == LEG_STATE.NO_LEG)
                 {
                     continue;
                 }
