@@ -151,10 +151,11 @@ public class DataManager
                     course.isSharding = bool.Parse(courseNode[j].Attributes[1].InnerText);
                     course.isForce = bool.Parse(courseNode[j].Attributes[2].InnerText);
                     course.isRaise = bool.Parse(courseNode[j].Attributes[3].InnerText);
-                    // Attributes at positions 6 and 7 are skipped, and y, x1, x2 are read
-                    // backwards from positions 9, 8, 7.
+                    // Run-in is read from position 6, and y, x1, x2 are read backwards from
+                    // positions 9, 8, 7.
                     course.defmmrack = int.Parse(courseNode[j].Attributes[4].InnerText);
                     course.mmarack = int.Parse(courseNode[j].Attributes[5].InnerText);
+                    course.runin = int.Parse(courseNode[j].Attributes[6].InnerText);
                     course.y = int.Parse(courseNode[j].Attributes[9].InnerText);
                     course.x1 = int.Parse(courseNode[j].Attributes[8].InnerText);
                     course.x2 = int.Parse(courseNode[j].Attributes[7].InnerText);

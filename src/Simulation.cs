@@ -112,11 +112,11 @@ public class Simulation : MonoBehaviour
             Chainlink curChainLink = project.chainlinks.list_Chainlink[curBar.chainlink];
             if(curChainLink == null) continue;
             bool straight = true;
-            // straight holds only when every course in the first nHeight courses has x1 == x2. It
-            // decides whether InitChainLinear is used.
+            // straight holds only when every course in the first nHeight courses, the chain
+            // repeating, has x1 == x2. It decides whether InitChainLinear is used.
             for(int j=0;j<context.nHeight;j++)
             {
-                Course curCourse = curChainLink.courseList[j];
+                Course curCourse = curChainLink.GetCourseClamp(j);
                 if (curCourse.x1 != curCourse.x2)
                 {
                     straight = false;
@@ -128,7 +128,7 @@ public class Simulation : MonoBehaviour
             // Course down 기준
             for (int j = 0; j < context.nHeight; j++)
             {
-                Course curCourse = curChainLink.courseList[j];
+                Course curCourse = curChainLink.GetCourseClamp(j);
                 Course nextCourse = curChainLink.GetCourseClamp(j + 1);
                 if (curCourse.x1 != nextCourse.x1 || curCourse.x1 != nextCourse.x2)
                 {
@@ -1593,7 +1593,7 @@ public class Simulation : MonoBehaviour
 
     void LoadData( string fileName)
     {
-        DataManager.LoadData(ref project, "0");
+        DataManager.LoadData(ref project, fileName);
     }
 
     /// <summary>

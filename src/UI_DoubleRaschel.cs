@@ -105,10 +105,10 @@ public class UI_DoubleRaschel : UIParent
             zoomValue -= 0.05f;
         }
 
-        // This runs every frame. int.Parse throws on an empty or non-numeric field, so clearing a
+        // This runs every frame. Parsing throws on an empty or non-numeric field, so clearing a
         // field while typing throws on each frame until a valid number is entered.
         ProgramManager.mgr.simulation.project.environment.width = int.Parse(width.text);
-        ProgramManager.mgr.simulation.project.environment.cpc = int.Parse(cpc.text);
+        ProgramManager.mgr.simulation.project.environment.cpc = float.Parse(cpc.text);
         ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
 
         Zoom();

@@ -46,9 +46,9 @@ public class UI_Jacquard : UIParent
             zoom_slider.value -= 0.05f;
         }
 
-        // Parsed every frame. An empty or non-numeric field makes int.Parse throw.
+        // Parsed every frame. An empty or non-numeric field makes the parse throw.
         ProgramManager.mgr.simulation.project.environment.width = int.Parse(width.text);
-        ProgramManager.mgr.simulation.project.environment.cpc = int.Parse(cpc.text);
+        ProgramManager.mgr.simulation.project.environment.cpc = float.Parse(cpc.text);
         ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
 
         MoveCamera();
