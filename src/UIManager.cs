@@ -128,9 +128,7 @@ public class UIManager : MonoBehaviour
 
     public void Button_Screenshot()
     {
-        // hh is a 12-hour clock, so morning and evening captures at the same time can share a name
-        // and overwrite each other.
-        StartCoroutine(Capture(new Rect(0, 0, 1280, 720), 1280, 720, 0, 0, Application.dataPath + "/ScreenShot/" + ProgramManager.fileName , "/SavedScreen_" + System.DateTime.Now.ToString("yyMMddhhmmss") + ".Png"));
+        StartCoroutine(Capture(new Rect(0, 0, 1280, 720), 1280, 720, 0, 0, Application.dataPath + "/ScreenShot/" + ProgramManager.fileName , "/SavedScreen_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".Png"));
     }
 
     public void ExitSimulation()
