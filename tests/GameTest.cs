@@ -22,7 +22,7 @@ public abstract class GameTest
     protected static readonly Dictionary<string, string[]> Bars = new Dictionary<string, string[]>
     {
         { "Tricot", new[] { "Front 1-0/1-2" } },
-        { "DoubleRaschel", new[] { "Front 1-0/1-2", "Pile 1-0/1-2", "Pile 1-2/1-0", "Back 0-1/1-0" } },
+        { "DoubleRaschel", new[] { "Front 1-0/1-2", "Pile 1-0/1-2", "Pile 0-0/2-2", "Pile 1-2/1-0", "Pile 0-0/2-2", "Back 0-1/1-0" } },
         { "RaschelJacquard", new[] { "Pile 1-0/1-2", "Pile 1-2/1-0", "Back 0-1/1-0" } },
     };
 

@@ -22,7 +22,7 @@ public class JobTests : GameTest
         Assert.Equal(ProjectType.ProjectDoubleRaschel, project.environment.type);
         Assert.Equal(6, project.environment.course);
         Assert.Equal(22.5f, project.environment.cpc);
-        Assert.Equal(new[] { 1, 1, 2, 1 }, new[] { project.guidebar.frontbarList.Count, project.guidebar.backbarList.Count, project.guidebar.pilebarList.Count, project.yarns.yarnList.Count });
+        Assert.Equal(new[] { 1, 1, 4, 1 }, new[] { project.guidebar.frontbarList.Count, project.guidebar.backbarList.Count, project.guidebar.pilebarList.Count, project.yarns.yarnList.Count });
         Assert.False(scene.tricot.gameObject.activeSelf);
         Assert.True(scene.doubleRaschel.gameObject.activeSelf);
         Assert.False(scene.jacquard.gameObject.activeSelf);
@@ -60,6 +60,8 @@ public class JobTests : GameTest
         Assert.Equal(32, front.octopusList.Sum(node => node.ListOfSLeg.Count));
         Assert.All(front.octopusList.SelectMany(node => node.ListOfSLeg), sleg => Assert.Equal(1, sleg.Layer));
         Color yarnColor = new Color(10 / 255f, 20 / 255f, 30 / 255f, 1);
+        // A head's mesh holds both halves: five rings of four corners each.
+        Assert.All(Heads(front), head => Assert.Equal(40, MeshOf(head).vertices.Length));
         Assert.All(Heads(front).Cast<Component>().Concat(Legs(front)), piece =>
         {
             Assert.NotEmpty(MeshOf(piece).vertices);
@@ -77,13 +79,14 @@ public class JobTests : GameTest
         {
             // 6, 6 and 4 needles repeat together every 12, doubled as 12 or less; 6 courses doubled.
             Assert.Equal(new[] { 24, 12 }, new[] { face.nWidth, face.nHeight });
-            // Each face draws one pile bar, its first entry, and its own ground bar. A drawn leg's
-            // layer holds its depth, 100 more on the back.
-            Assert.Equal(new[] { 0, 1 }, Heads(face).Select(head => head.Layer).Distinct().OrderBy(layer => layer));
+            // Each face draws two pile bars, its first entries (a lap and an inlay), then its own
+            // ground bar. A drawn leg's layer holds its depth, 100 more on the back.
+            Assert.Equal(new[] { 0, 2 }, Heads(face).Select(head => head.Layer).Distinct().OrderBy(layer => layer));
+            Assert.Contains(face.octopusList, node => node.ListOfSLeg.Any(sleg => sleg.isPile));
             Assert.All(Heads(face), head => Assert.Equal(head.Layer == 0, head.isPile));
             Assert.All(Legs(face), leg =>
             {
-                Assert.Equal(leg.Layer % 100 == 0, leg.isPile);
+                Assert.Equal(leg.Layer % 100 < 2, leg.isPile);
                 Assert.True(leg.isPile ? Depth(leg) > 5 : Depth(leg) < 1);
             });
         }

@@ -20,17 +20,14 @@ namespace DoubleRaschel
         [SerializeField] MeshRenderer meshRenderer;
 
         /// <summary>
-        /// Adds one half to the mesh at depth stack * 10; the first half starts the mesh afresh.
+        /// Adds one half to the mesh at depth stack * 10. SimulationRender gives one half and then
+        /// the other, and the mesh keeps both.
         /// </summary>
         public void Initialize(List<LINE3D> lines, Yarn yarn, bool secondHalf, int stack)
         {
             this.yarn = yarn;
 
             Mesh mesh = meshFilter.mesh;
-            if (!secondHalf)
-            {
-                mesh.Clear();
-            }
             List<Vector3> points = new List<Vector3>(mesh.vertices);
             List<int> triangles = new List<int>(mesh.triangles);
             List<Vector2> uvs = new List<Vector2>(mesh.uv);
