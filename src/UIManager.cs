@@ -117,6 +117,8 @@ public class UIManager : MonoBehaviour
         File.WriteAllBytes(sDirPath + fileName, bytes);
 
         uiObjectParent.SetActive(true);
+
+        DebugMessage("Screen shot saved this path : " + path);
     }
 
     public void Button_Simulation()
@@ -126,11 +128,7 @@ public class UIManager : MonoBehaviour
 
     public void Button_Screenshot()
     {
-        string path = Application.dataPath + "/ScreenShot/" + ProgramManager.fileName;
-        StartCoroutine(Capture(new Rect(0, 0, 1280, 720), 1280, 720, 0, 0, path , "/SavedScreen_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".Png"));
-        // Told here rather than in Capture, so that the capture taken at start-up leaves the
-        // screen's loading message in place; the UI stays hidden until the capture is saved.
-        DebugMessage("Screen shot saved this path : " + path);
+        StartCoroutine(Capture(new Rect(0, 0, 1280, 720), 1280, 720, 0, 0, Application.dataPath + "/ScreenShot/" + ProgramManager.fileName , "/SavedScreen_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".Png"));
     }
 
     public void ExitSimulation()

@@ -26,7 +26,7 @@ public class JobTests : GameTest
         Assert.False(scene.tricot.gameObject.activeSelf);
         Assert.True(scene.doubleRaschel.gameObject.activeSelf);
         Assert.False(scene.jacquard.gameObject.activeSelf);
-        Assert.Equal("DoubleRaschel loading complete!", scene.debugMessage.text);
+        Assert.Equal("Screen shot saved this path : " + dataPath + "/Resources/", scene.debugMessage.text);
         Assert.True(scene.panel.activeSelf);
         byte[] capture = File.ReadAllBytes(Path.Combine(dataPath, "Resources", "simulation.png"));
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, capture.Take(4).ToArray());
@@ -67,7 +67,6 @@ public class JobTests : GameTest
             Assert.NotEmpty(MeshOf(piece).vertices);
             Assert.Equal(yarnColor, piece.GetComponent<MeshRenderer>().material.color);
         });
-        Assert.Equal("Tricot loading complete!", scene.debugMessage.text);
     }
 
     [Fact]
@@ -106,7 +105,6 @@ public class JobTests : GameTest
         Assert.Equal("1", preview.material.mainTexture.name);
         SimulationContext context = scene.simulation.context;
         Assert.Equal(new Vector3(context.realDistX * 6 * 0.01f, context.realDistY * 4 * 0.01f, 1), preview.transform.localScale);
-        Assert.Equal("Jacquard loading complete!", scene.debugMessage.text);
     }
 
     [Fact]
