@@ -29,9 +29,9 @@ public class ProgramManager : MonoBehaviour
         }
         else if (mgr != this)
         {
-            // The existing instance's object is destroyed but mgr is not reassigned, so mgr keeps
-            // pointing at the destroyed manager.
+            // The existing instance's object is destroyed and this manager takes its place.
             Destroy(mgr.gameObject);
+            mgr = this;
         }
     }
 

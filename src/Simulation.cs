@@ -1280,7 +1280,7 @@ public class Simulation : MonoBehaviour
                     // target.
                     cur_octopus.posX = cur_octopus.posX + (midPoint_x - octopusSet.FindRealPosX(cur_octopus, x));
                 }
-                else if (state == 5)
+                else if (state == 6)
                 {
                     if (prevSearchRealPosX > midPoint_x)
                     {
@@ -1291,7 +1291,7 @@ public class Simulation : MonoBehaviour
                         cur_octopus.posX = cur_octopus.posX + (midPoint_x - octopusSet.FindRealPosX(cur_octopus, x));
                     }
                 }
-                else if (state == 6)
+                else if (state == 5)
                 {
                     if (nextSearch_octopus_realpt_x < midPoint_x)
                     {

@@ -35,6 +35,7 @@ public class UIManager : MonoBehaviour
         else if (uiMgr != this)
         {
             Destroy(uiMgr.gameObject);
+            uiMgr = this;
         }
 
         
@@ -107,6 +108,7 @@ public class UIManager : MonoBehaviour
         screenCap.ReadPixels(rect, 0, 0);
         screenCap.Apply();
         byte[] bytes = screenCap.EncodeToPNG();
+        Destroy(screenCap);
 
         string sDirPath = path;
         DirectoryInfo di = new DirectoryInfo(sDirPath);

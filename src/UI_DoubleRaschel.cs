@@ -105,11 +105,14 @@ public class UI_DoubleRaschel : UIParent
             zoomValue -= 0.05f;
         }
 
-        // This runs every frame. Parsing throws on an empty or non-numeric field, so clearing a
-        // field while typing throws on each frame until a valid number is entered.
-        ProgramManager.mgr.simulation.project.environment.width = int.Parse(width.text);
-        ProgramManager.mgr.simulation.project.environment.cpc = float.Parse(cpc.text);
-        ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
+        // This runs every frame. A field left empty or holding no number while the user types
+        // keeps the value it had, so the rest of the frame still runs.
+        if (int.TryParse(width.text, out int nWidth))
+            ProgramManager.mgr.simulation.project.environment.width = nWidth;
+        if (float.TryParse(cpc.text, out float fCpc))
+            ProgramManager.mgr.simulation.project.environment.cpc = fCpc;
+        if (int.TryParse(fuzz.text, out int nFuzz))
+            ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = nFuzz;
 
         Zoom();
         MoveCamera();
@@ -276,8 +279,12 @@ public class UI_DoubleRaschel : UIParent
             ProgramManager.mgr.simulation.Clear();
             ProgramManager.mgr.simulation.context.Set_RepeatCount(1, 1);
             ProgramManager.mgr.simulation.StartSimulation();
+            Click_Front();
+            Click_Back();
+            Click_Pile();
         }
-        // Called after any rebuild, so newly created objects also follow the pile-leg toggle.
+        // Called after any rebuild, so newly created objects also follow the yarn toggles and then
+        // the pile-leg toggle.
         ProgramManager.mgr.simulation.Show_PileLeg(toggle_ShowLeg.isOn);
 
         curState = MODE.DEMENTION_2;
@@ -303,6 +310,9 @@ public class UI_DoubleRaschel : UIParent
             ProgramManager.mgr.simulation.Clear();
             ProgramManager.mgr.simulation.context.Set_RepeatCount(1, 1);
             ProgramManager.mgr.simulation.StartSimulation();
+            Click_Front();
+            Click_Back();
+            Click_Pile();
         }
         ProgramManager.mgr.simulation.Show_PileLeg(toggle_ShowLeg.isOn);
 
@@ -331,6 +341,9 @@ public class UI_DoubleRaschel : UIParent
             ProgramManager.mgr.simulation.Clear();
             ProgramManager.mgr.simulation.context.Set_RepeatCount(3, 3);
             ProgramManager.mgr.simulation.StartSimulation();
+            Click_Front();
+            Click_Back();
+            Click_Pile();
         }
         ProgramManager.mgr.simulation.Show_PileLeg(toggle_ShowLeg.isOn);
 

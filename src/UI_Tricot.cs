@@ -47,10 +47,13 @@ public class UI_Tricot : UIParent
             zoom_slider.value -= 0.05f;
         }
 
-        // Parsed every frame. An empty or non-numeric field makes the parse throw.
-        ProgramManager.mgr.simulation.project.environment.width = int.Parse(width.text);
-        ProgramManager.mgr.simulation.project.environment.cpc = float.Parse(cpc.text);
-        ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = int.Parse(fuzz.text);
+        // Parsed every frame. An empty or non-numeric field keeps the value it had.
+        if (int.TryParse(width.text, out int nWidth))
+            ProgramManager.mgr.simulation.project.environment.width = nWidth;
+        if (float.TryParse(cpc.text, out float fCpc))
+            ProgramManager.mgr.simulation.project.environment.cpc = fCpc;
+        if (int.TryParse(fuzz.text, out int nFuzz))
+            ProgramManager.mgr.simulation.project.simulationInfo.nFuzz = nFuzz;
 
 
         MoveCamera();

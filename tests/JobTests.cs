@@ -30,6 +30,12 @@ public class JobTests : GameTest
         Assert.True(scene.panel.activeSelf);
         byte[] capture = File.ReadAllBytes(Path.Combine(dataPath, "Resources", "simulation.png"));
         Assert.Equal(new byte[] { 137, 80, 78, 71 }, capture.Take(4).ToArray());
+
+        // A reloaded scene's managers take the place of the destroyed ones.
+        Scene reloaded = new Scene();
+        reloaded.Call("Awake");
+        reloaded.Call("Start");
+        Assert.Same(reloaded.uiManager, UIManager.uiMgr);
     }
 
     [Fact]
@@ -372,6 +378,11 @@ public class JobTests : GameTest
         Assert.Equal(30, project.environment.width);
         Assert.Equal(18.5f, project.environment.cpc);
         Assert.Equal(2, project.simulationInfo.nFuzz);
+
+        // A field cleared to type a new value keeps the old one, and the frame goes on.
+        Field<InputField>(screen, "width").text = "";
+        Assert.Null(scene.Update());
+        Assert.Equal(30, project.environment.width);
     }
 
     [Fact]

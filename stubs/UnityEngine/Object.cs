@@ -86,13 +86,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Deactivates the object and takes it off its parent.
+        /// Deactivates a game object and takes it off its parent; other objects hold nothing to
+        /// release.
         /// </summary>
         public static void Destroy(Object obj)
         {
-            GameObject gameObject = (GameObject)obj;
-            gameObject.SetActive(false);
-            gameObject.transform.parent = null;
+            if (obj is GameObject gameObject)
+            {
+                gameObject.SetActive(false);
+                gameObject.transform.parent = null;
+            }
         }
     }
 
