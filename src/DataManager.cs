@@ -19,9 +19,9 @@ public class DataManager
         }
         catch
         {
-            // The flag is inverted from its name: false here means the file could not be read,
-            // which later makes UIManager show the popup instead of the simulation UI.
-            UIManager.CantFindFile = false;
+            // The file could not be read, which later makes UIManager show the popup instead of
+            // the simulation UI.
+            UIManager.FileLoaded = false;
             return;
         }
 
@@ -51,23 +51,23 @@ public class DataManager
         }
 
         {
-            var colorNode = xmlDoc.GetElementsByTagName("yarn");
-            for (int i = 0; i < colorNode.Count; i++)
+            var yarnNode = xmlDoc.GetElementsByTagName("yarn");
+            for (int i = 0; i < yarnNode.Count; i++)
             {
                 Yarn yarn = new Yarn();
-                var yarnColor = colorNode[i].SelectSingleNode("yarncolor").SelectSingleNode("RGB");
+                var yarnColor = yarnNode[i].SelectSingleNode("yarncolor").SelectSingleNode("RGB");
                 // Colour attributes are read in reverse document order: the third attribute is red
                 // and the first is blue.
                 yarn.r = int.Parse(yarnColor.Attributes[2].InnerText);
                 yarn.g = int.Parse(yarnColor.Attributes[1].InnerText);
                 yarn.b = int.Parse(yarnColor.Attributes[0].InnerText);
-                yarn.transparency = float.Parse(colorNode[i].SelectSingleNode("transparency").InnerText);
-                yarn.thickness = int.Parse(colorNode[i].SelectSingleNode("thickness").InnerText);
-                yarn.filaments = int.Parse(colorNode[i].SelectSingleNode("filaments").InnerText);
-                yarn.contraction = int.Parse(colorNode[i].SelectSingleNode("contraction").InnerText);
-                yarn.reflection = float.Parse(colorNode[i].SelectSingleNode("reflection").InnerText);
-                yarn.Set_YarnMaterial(colorNode[i].SelectSingleNode("material").InnerText);
-                yarn.Set_YarnType(colorNode[i].SelectSingleNode("type").InnerText);
+                yarn.transparency = float.Parse(yarnNode[i].SelectSingleNode("transparency").InnerText);
+                yarn.thickness = int.Parse(yarnNode[i].SelectSingleNode("thickness").InnerText);
+                yarn.filaments = int.Parse(yarnNode[i].SelectSingleNode("filaments").InnerText);
+                yarn.contraction = int.Parse(yarnNode[i].SelectSingleNode("contraction").InnerText);
+                yarn.reflection = float.Parse(yarnNode[i].SelectSingleNode("reflection").InnerText);
+                yarn.Set_YarnMaterial(yarnNode[i].SelectSingleNode("material").InnerText);
+                yarn.Set_YarnType(yarnNode[i].SelectSingleNode("type").InnerText);
 
                 project.yarns.yarnList.Add(yarn);
             }
@@ -83,11 +83,11 @@ public class DataManager
 
             // Bars are collected from the whole document, not only from inside the guidebar
             // element.
-            var Node = xmlDoc.GetElementsByTagName("bar");
-            for (int i = 0; i < Node.Count; i++)
+            var barNode = xmlDoc.GetElementsByTagName("bar");
+            for (int i = 0; i < barNode.Count; i++)
             {
                 Bar bar = new Bar();
-                var threadNode = Node[i].SelectSingleNode("threading");
+                var threadNode = barNode[i].SelectSingleNode("threading");
                 // Every bar starts as a tricot bar regardless of the project type.
                 bar.type = BarType.BarTricot;
                 bar.xStart = int.Parse(threadNode.Attributes[0].InnerText);
@@ -95,22 +95,22 @@ public class DataManager
                 // The third threading attribute is skipped; count comes from the fourth.
                 bar.count = int.Parse(threadNode.Attributes[3].InnerText);
 
-                var xNode = threadNode.SelectNodes("inout");
-                for (int j = 0; j < xNode.Count; j++)
+                var inoutNode = threadNode.SelectNodes("inout");
+                for (int j = 0; j < inoutNode.Count; j++)
                 {
                     Threading thread = new Threading();
                     
-                    thread.type = bool.Parse(xNode[j].Attributes[0].InnerText);
-                    thread.count = int.Parse(xNode[j].Attributes[1].InnerText);
-                    thread.yarnIndex = int.Parse(xNode[j].Attributes[2].InnerText);
-                    thread.transparent = bool.Parse(xNode[j].Attributes[3].InnerText);
+                    thread.type = bool.Parse(inoutNode[j].Attributes[0].InnerText);
+                    thread.count = int.Parse(inoutNode[j].Attributes[1].InnerText);
+                    thread.yarnIndex = int.Parse(inoutNode[j].Attributes[2].InnerText);
+                    thread.transparent = bool.Parse(inoutNode[j].Attributes[3].InnerText);
                     bar.threadingList.Add(thread);
                 }
 
                 // A face that matches none of the switch cases leaves the bar parsed but in no
                 // list.
-                bar.SetBarFace(Node[i].Attributes[2].InnerText);
-                bar.index = int.Parse(Node[i].Attributes[1].InnerText);
+                bar.SetBarFace(barNode[i].Attributes[2].InnerText);
+                bar.index = int.Parse(barNode[i].Attributes[1].InnerText);
 
                 switch(bar.face)
                 {
@@ -135,15 +135,15 @@ public class DataManager
             // The list is replaced, so any chain links already on the project are discarded.
             project.chainlinks.list_Chainlink = new List<Chainlink>();
 
-            var Node = chainlinkNode.SelectNodes("chainlink");
-            for (int i = 0; i < Node.Count; i++)
+            var linkNode = chainlinkNode.SelectNodes("chainlink");
+            for (int i = 0; i < linkNode.Count; i++)
             {
                 Chainlink chainlink = new Chainlink();
-                chainlink.index = int.Parse(Node[i].Attributes[0].InnerText);
-                chainlink.autocalc = int.Parse(Node[i].Attributes[1].InnerText);
+                chainlink.index = int.Parse(linkNode[i].Attributes[0].InnerText);
+                chainlink.autocalc = int.Parse(linkNode[i].Attributes[1].InnerText);
                 chainlink.courseList = new List<Course>();
 
-                var courseNode = Node[i].SelectSingleNode("courses").SelectNodes("course");
+                var courseNode = linkNode[i].SelectSingleNode("courses").SelectNodes("course");
                 for(int j = 0; j < courseNode.Count; j++)
                 {
                     Course course = new Course();

@@ -39,8 +39,8 @@ public class ProgramManager : MonoBehaviour
     {
         simulation.InitializeData(fileName);
         
-        // true means the design loaded; only then is the UI built for the project type.
-        if (UIManager.CantFindFile)
+        // Only a loaded design gets the UI built for its project type.
+        if (UIManager.FileLoaded)
             uiMgr.Initialize(simulation.project.environment.type, simulation.octopusSetParent.transform.position);                
     }
 

@@ -28,8 +28,8 @@ public class Simulation : MonoBehaviour
     public void InitializeData( string fileName)
     {
         LoadData(fileName);
-        // The simulation only starts from here when UIManager.CantFindFile is true.
-        if (UIManager.CantFindFile) StartSimulation();
+        // The simulation only starts from here when UIManager.FileLoaded is true.
+        if (UIManager.FileLoaded) StartSimulation();
     }
 
     public void StartSimulation()
@@ -230,7 +230,7 @@ public class Simulation : MonoBehaviour
         bool useSLeg1 = true;
         for (int i = 0; i < context.nHeight; i++)
         {
-            POINT row_keyOctl_link = new POINT();
+            POINT keyRow_cur_link = new POINT();
             POINT link = new POINT();
             Course prevCourse = chainlink.GetCourseClamp(i - 1);
             Course curCourse = chainlink.GetCourseClamp(i);
@@ -286,12 +286,12 @@ public class Simulation : MonoBehaviour
             // The key cell comes from ClipXY. link keeps the unclipped needle offset to the next
             // course, measured from the clipped key, so a link can point outside the grid until it
             // is clipped again.
-            row_keyOctl_link = octopusSet.ClipXY(current_cur_lx1, i);
-            link.x = row_keyOctl_link.x + (current_next_lx1 - current_cur_lx1);
-            link.y = row_keyOctl_link.y + 1;
-            Octopus octopus = octopusSet.GetOctopus(row_keyOctl_link.x, row_keyOctl_link.y);
-            octopus.posX = row_keyOctl_link.x * context.realDistX;
-            octopus.posY = row_keyOctl_link.y * context.realDistY;
+            keyRow_cur_link = octopusSet.ClipXY(current_cur_lx1, i);
+            link.x = keyRow_cur_link.x + (current_next_lx1 - current_cur_lx1);
+            link.y = keyRow_cur_link.y + 1;
+            Octopus octopus = octopusSet.GetOctopus(keyRow_cur_link.x, keyRow_cur_link.y);
+            octopus.posX = keyRow_cur_link.x * context.realDistX;
+            octopus.posY = keyRow_cur_link.y * context.realDistY;
 
             octopus.used = true;
 
@@ -665,7 +665,7 @@ public class Simulation : MonoBehaviour
                     Course prevRowCourse = chainlink.GetCourseClamp(course_index + i - 1);
                     Course rowCourse = chainlink.GetCourseClamp(course_index + i);
                     Course nextCourse2 = chainlink.GetCourseClamp(currCourse2);
-                    Course afterCoruse2 = chainlink.GetCourseClamp(currCourse2 + 1);
+                    Course afterCourse2 = chainlink.GetCourseClamp(currCourse2 + 1);
 
                     int current_prev_lx1 = prevRowCourse.x2 + x + curBar.xStart;
                     int current_prev_cx1 = prevRowCourse.x1 + x + curBar.xStart;
@@ -676,8 +676,8 @@ public class Simulation : MonoBehaviour
                     int current_next_lx1 = nextCourse2.x2 + x + curBar.xStart;
                     int current_next_cx1 = nextCourse2.x1 + x + curBar.xStart;
 
-                    int current_after_lx1 = afterCoruse2.x2 + x + curBar.xStart;
-                    int current_after_cx1 = afterCoruse2.x1 + x + curBar.xStart;
+                    int current_after_lx1 = afterCourse2.x2 + x + curBar.xStart;
+                    int current_after_cx1 = afterCourse2.x1 + x + curBar.xStart;
 
                     if (current_prev_cx1 > current_prev_lx1)
                     {

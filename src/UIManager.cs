@@ -8,7 +8,7 @@ using DoubleRaschel;
 public class UIManager : MonoBehaviour
 {
     public static UIManager uiMgr;
-    public static bool CantFindFile = true;
+    public static bool FileLoaded = true;
 
     [SerializeField] private GameObject uiObjectParent;
     [SerializeField] private UIParent[] uiObjects;
@@ -66,9 +66,8 @@ public class UIManager : MonoBehaviour
 
     public void Updated()
     {
-        // false means the design file could not be read; the popup stays up and no other UI is
-        // updated.
-        if(!CantFindFile)
+        // When the design file could not be read, the popup stays up and no other UI is updated.
+        if(!FileLoaded)
         {
             popupObject.SetActive(true);
         }

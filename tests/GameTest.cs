@@ -30,7 +30,7 @@ public abstract class GameTest
     {
         ProgramManager.mgr = null;
         UIManager.uiMgr = null;
-        UIManager.CantFindFile = true;
+        UIManager.FileLoaded = true;
         Input.EndFrame();
         Input.keysHeld.Clear();
         Input.mousePosition = Vector3.zero;

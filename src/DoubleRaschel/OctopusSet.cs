@@ -618,9 +618,8 @@ namespace DoubleRaschel
 
                 midPoint = s + t - c1 / 3;
             }
-            // Holds a Y position despite the variable's name.
-            float midRealPosX = prevRenderY + midPoint * m_nRenderDist_Y;
-            return prevRenderY * (1 - alpha) + midRealPosX * alpha;
+            float midRealPosY = prevRenderY + midPoint * m_nRenderDist_Y;
+            return prevRenderY * (1 - alpha) + midRealPosY * alpha;
         }
     }
 }

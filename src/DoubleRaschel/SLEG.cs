@@ -74,19 +74,19 @@ namespace DoubleRaschel
                 if (ProgramManager.mgr.simulation.project.environment.type != ProjectType.ProjectJacquard)
                 {
                     flag = new Vector3(0, -1, 0);
-                    int sandofflat = UnityEngine.Random.Range(30, 100);
+                    int randomDrop = UnityEngine.Random.Range(30, 100);
                     if (this.barFace == BarFace.FaceFront)
                     {
                         p0 = new Vector3(lines[0].p1x, lines[0].p1y, 0);
-                        p1 = new Vector3(lines[0].p1x, lines[0].p1y - sandofflat, 0);
-                        p2 = new Vector3(lines[0].p1x, lines[0].p1y - sandofflat - 10, (layer + 100) * 10);
+                        p1 = new Vector3(lines[0].p1x, lines[0].p1y - randomDrop, 0);
+                        p2 = new Vector3(lines[0].p1x, lines[0].p1y - randomDrop - 10, (layer + 100) * 10);
                         p3 = new Vector3(lines[0].p1x, lines[0].p1y, (layer + 100) * 10);
                     }
                     else if (this.barFace == BarFace.FaceBack)
                     {
                         p0 = new Vector3(lines[0].p1x, lines[0].p1y, layer * 10);
-                        p1 = new Vector3(lines[0].p1x, lines[0].p1y - sandofflat, layer * 10);
-                        p2 = new Vector3(lines[2].p1x, lines[2].p1y - sandofflat - 10, 0);
+                        p1 = new Vector3(lines[0].p1x, lines[0].p1y - randomDrop, layer * 10);
+                        p2 = new Vector3(lines[2].p1x, lines[2].p1y - randomDrop - 10, 0);
                         p3 = new Vector3(lines[2].p1x, lines[2].p1y, 0);
                     }
                 }
