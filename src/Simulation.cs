@@ -45,25 +45,22 @@ public class Simulation : MonoBehaviour
                 // This centres the parent on the fabric: half of width times needle spacing, and
                 // half of height times course spacing, with 0.01 converting units. For example,
                 // width 100 and realDistX 10 give 100 * 10 * 0.01 * 0.5 = 5.
-                octopusSetParent.transform.position = new Vector3( context.arrWidth[0] * context.realDistX * 0.01f * 0.5f, context.nHeight * context.realDistY * 0.01f *0.5f,0);
+                octopusSetParent.transform.position = new Vector3( context.arrWidth[(int)BarFace.FaceFront] * context.realDistX * 0.01f * 0.5f, context.nHeight * context.realDistY * 0.01f *0.5f,0);
                 frontBarCount = project.guidebar.GetDrawEntries(BarFace.FaceFront).Count;
-                frontOctopusSet.Initialize(project,context.arrWidth[0],context.nHeight,frontBarCount,context.realDistX,context.realDistY);
+                frontOctopusSet.Initialize(project,context.arrWidth[(int)BarFace.FaceFront],context.nHeight,frontBarCount,context.realDistX,context.realDistY);
                 InitOctopusData(BarFace.FaceFront);
                 Optimize(BarFace.FaceFront);
                 break;
             
             case ProjectType.ProjectDoubleRaschel :
-                octopusSetParent.transform.position = new Vector3(context.arrWidth[0] * context.realDistX * 0.01f * 0.5f, context.nHeight * context.realDistY * 0.01f * 0.5f,0);
+                octopusSetParent.transform.position = new Vector3(context.arrWidth[(int)BarFace.FaceFront] * context.realDistX * 0.01f * 0.5f, context.nHeight * context.realDistY * 0.01f * 0.5f,0);
                 octopusSetParent.transform.rotation = Quaternion.Euler(Vector3.zero);
                 frontBarCount = project.guidebar.GetDrawEntries(BarFace.FaceFront).Count;
                 backBarCount = project.guidebar.GetDrawEntries(BarFace.FaceBack).Count;
                 // The pile bar count is half the pile bar list.
                 pileBarCount = project.guidebar.pilebarList.Count / 2;
-                frontOctopusSet.Initialize(project,context.arrWidth[0],context.nHeight,frontBarCount,context.realDistX,context.realDistY);
-                // The back face uses arrWidth[2] while the front uses arrWidth[0]. InitOctopusData
-                // and Optimize index arrWidth with (int)barFace, so the enum values must line up
-                // with these slots.
-                backOctopusSet.Initialize(project,context.arrWidth[2],context.nHeight,backBarCount,context.realDistX,context.realDistY);
+                frontOctopusSet.Initialize(project,context.arrWidth[(int)BarFace.FaceFront],context.nHeight,frontBarCount,context.realDistX,context.realDistY);
+                backOctopusSet.Initialize(project,context.arrWidth[(int)BarFace.FaceBack],context.nHeight,backBarCount,context.realDistX,context.realDistY);
                 InitOctopusData(BarFace.FaceFront);
                 InitOctopusData(BarFace.FaceBack);
                 // Optimizing runs after both faces are initialised.
@@ -71,10 +68,10 @@ public class Simulation : MonoBehaviour
                 Optimize(BarFace.FaceBack);
                 break;
              case ProjectType.ProjectJacquard :
-                octopusSetParent.transform.position = new Vector3(context.arrWidth[2] * context.realDistX * 0.01f * 0.5f, context.nHeight * context.realDistY * 0.01f *0.5f,0);
+                octopusSetParent.transform.position = new Vector3(context.arrWidth[(int)BarFace.FaceBack] * context.realDistX * 0.01f * 0.5f, context.nHeight * context.realDistY * 0.01f *0.5f,0);
                 backBarCount = project.guidebar.GetDrawEntries(BarFace.FaceBack).Count;
                 pileBarCount = project.guidebar.pilebarList.Count / 2;
-                backOctopusSet.Initialize(project,context.arrWidth[2],context.nHeight,backBarCount,context.realDistX,context.realDistY);
+                backOctopusSet.Initialize(project,context.arrWidth[(int)BarFace.FaceBack],context.nHeight,backBarCount,context.realDistX,context.realDistY);
                 InitOctopusData(BarFace.FaceBack);
                 Optimize(BarFace.FaceBack);
                 break;
@@ -648,8 +645,7 @@ public class Simulation : MonoBehaviour
                         break;
                     }
 
-                    int currCourse2 = 0;
-                    currCourse2 = course_index + i + 1;
+                    int currCourse2 = course_index + i + 1;
                     // currCourse2 stops at the first course that is not raised or that has a
                     // change. It stops at course_index + nHeight at most.
                     for (; currCourse2 < course_index + context.nHeight; currCourse2++)
@@ -1350,9 +1346,8 @@ public class Simulation : MonoBehaviour
                 for (int i = 0; i < cur_octopus.ListOfLeg.Count; i++)
                 {
                     LEG leg = cur_octopus.ListOfLeg[i];
-                    int curLegVal = (int)leg.ls;
-                    // Legs whose state has enum value 0 get no mirrored MLEG.
-                    if (curLegVal == 0)
+                    // Legs with no link get no mirrored MLEG.
+                    if (leg.ls == LEG_STATE.NO_LEG)
                     {
                         continue;
                     }
@@ -1390,8 +1385,7 @@ public class Simulation : MonoBehaviour
                     POINT right_link;
 
                     SLEG curSleg = cur_octopus.ListOfSLeg[i];
-                    int curSLegVal = (int)curSleg.ls;
-                    if (curSLegVal == 0)
+                    if (curSleg.ls == LEG_STATE.NO_LEG)
                     {
                         continue;
                     }
@@ -1581,7 +1575,7 @@ public class Simulation : MonoBehaviour
             jParent.GetComponent<MeshRenderer>().material.mainTexture = Resources.Load("1") as Texture2D;
             // The quad spans the back face's width and the project's course count, using the same
             // 0.01 scale as the grid.
-            float w = context.realDistX * context.arrWidth[2] * 0.01f;
+            float w = context.realDistX * context.arrWidth[(int)BarFace.FaceBack] * 0.01f;
             float h = context.realDistY * project.environment.course * 0.01f;
             jParent.transform.localScale = new Vector3(w, h, 1);
             // The quad is placed at the fabric's centre and parented there, so it moves with the

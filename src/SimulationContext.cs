@@ -14,7 +14,7 @@ public class SimulationContext
 	public float		WPI;			//ゲージ[WPI]
 	public float        nZoom, nSubZoom, TexWidth;
     public int          nFuzz;
-	public int []		arrWidth = new int[3] ;
+	public int []		arrWidth = new int[(int)BarFace.FaceMax] ;
 
 	public float		realDistX, realDistY;
 
@@ -108,13 +108,13 @@ public class SimulationContext
 		// Cell pitch in render units. With WPI 21.78 and zoom 36, realDistX ≈ 172.1, and with CPC
 		// 20, realDistY = 73.8.
 		realDistX   = 104.14f / WPI * (nZoom + nSubZoom / 10);
-		realDistY   = 41.0f / cpc * (nZoom + nSubZoom / 10);
+		realDistY   = Common.DOT_PER_CM / cpc * (nZoom + nSubZoom / 10);
 
         //project がシミュレーション用データに横繰り返し回数と縦繰り返し回数を
         //反映していないため、このデータ構造体を反映
         if (projectType == ProjectType.ProjectTricot)
         {
-            arrWidth[0] = project.guidebar.complete_needle_front * oneRepeatX;
+            arrWidth[(int)BarFace.FaceFront] = project.guidebar.complete_needle_front * oneRepeatX;
             for (int i = 0; i < project.guidebar.GetDrawEntries(BarFace.FaceFront).Count; ++i)
             {
                 frontBarEntry.Add(i);
@@ -123,10 +123,9 @@ public class SimulationContext
         }
         if (projectType == ProjectType.ProjectDoubleRaschel)
         {
-            arrWidth[0] = project.guidebar.complete_needle_front * oneRepeatX;
-            arrWidth[2] = project.guidebar.complete_needle_back * oneRepeatX;
-            // Index 1 holds the pile width and index 2 the back width.
-            arrWidth[1] = project.guidebar.complete_needle_pile * oneRepeatX;
+            arrWidth[(int)BarFace.FaceFront] = project.guidebar.complete_needle_front * oneRepeatX;
+            arrWidth[(int)BarFace.FaceBack] = project.guidebar.complete_needle_back * oneRepeatX;
+            arrWidth[(int)BarFace.FacePile] = project.guidebar.complete_needle_pile * oneRepeatX;
             for (int i = 0; i < project.guidebar.GetDrawEntries(BarFace.FaceFront).Count; ++i)
 			{
                 frontBarEntry.Add(i);
@@ -138,8 +137,8 @@ public class SimulationContext
         }
         if (projectType == ProjectType.ProjectJacquard)
         {
-            arrWidth[2] = project.guidebar.complete_needle_back * oneRepeatX;
-            arrWidth[1] = project.guidebar.complete_needle_pile * oneRepeatX;
+            arrWidth[(int)BarFace.FaceBack] = project.guidebar.complete_needle_back * oneRepeatX;
+            arrWidth[(int)BarFace.FacePile] = project.guidebar.complete_needle_pile * oneRepeatX;
             for (int i = 0; i < project.guidebar.GetDrawEntries(BarFace.FaceBack).Count; ++i)
             {
                 backBarEntry.Add(i);
@@ -153,14 +152,14 @@ public class SimulationContext
 	/// </summary>
 	public void Set_RepeatCount(int x, int y) {
 		if (projectType == ProjectType.ProjectTricot) {
-            arrWidth[0] /= oneRepeatX;
+            arrWidth[(int)BarFace.FaceFront] /= oneRepeatX;
 		} else if (projectType == ProjectType.ProjectDoubleRaschel) {
-            arrWidth[0] /= oneRepeatX;
-            arrWidth[2] /= oneRepeatX;
-            arrWidth[1] /= oneRepeatX;
+            arrWidth[(int)BarFace.FaceFront] /= oneRepeatX;
+            arrWidth[(int)BarFace.FaceBack] /= oneRepeatX;
+            arrWidth[(int)BarFace.FacePile] /= oneRepeatX;
 		} else if (projectType == ProjectType.ProjectJacquard) {
-            arrWidth[2] /= oneRepeatX;
-            arrWidth[1] /= oneRepeatX;
+            arrWidth[(int)BarFace.FaceBack] /= oneRepeatX;
+            arrWidth[(int)BarFace.FacePile] /= oneRepeatX;
 		}
 
         nHeight /= oneRepeatY;
@@ -169,14 +168,14 @@ public class SimulationContext
         oneRepeatY = y;
 
 		if (projectType == ProjectType.ProjectTricot) {
-            arrWidth[0] *= oneRepeatX;
+            arrWidth[(int)BarFace.FaceFront] *= oneRepeatX;
 		} else if (projectType == ProjectType.ProjectDoubleRaschel) {
-            arrWidth[0] *= oneRepeatX;
-            arrWidth[2] *= oneRepeatX;
-            arrWidth[1] *= oneRepeatX;
+            arrWidth[(int)BarFace.FaceFront] *= oneRepeatX;
+            arrWidth[(int)BarFace.FaceBack] *= oneRepeatX;
+            arrWidth[(int)BarFace.FacePile] *= oneRepeatX;
 		} else if (projectType == ProjectType.ProjectJacquard) {
-            arrWidth[2] *= oneRepeatX;
-            arrWidth[1] *= oneRepeatX;
+            arrWidth[(int)BarFace.FaceBack] *= oneRepeatX;
+            arrWidth[(int)BarFace.FacePile] *= oneRepeatX;
 		}
 
         nHeight *= oneRepeatY;

@@ -84,13 +84,11 @@ public class SimulationRender
 
                 if (!lastOne.used) continue;
 
-                float temp;
-
                 // Jitter span scales with zoom and fuzz: at zoom 2, fuzz 1, temp = 24.6, so the
                 // range is 0 to about 25 - 12.3 and, after dividing by 100, the offset stays under
                 // a quarter unit. With fuzz 0 the upper bound is 1 and the int overload of
                 // Random.Range returns only 0, so there is no jitter.
-                temp = (12.3f) * m_nZoom;
+                float temp = 12.3f * m_nZoom;
                 // The int upper bound is exclusive, so the result is always below (int)(1 + temp *
                 // fuzz) minus half of temp * fuzz.
                 float fLastX = OctoSet.FindRealPosX(lastOne, i) + UnityEngine.Random.Range(0, (int)(1 + temp * m_nFuzz) - (temp * m_nFuzz / 2)) / 100.0f;
@@ -368,7 +366,7 @@ public class SimulationRender
 
         LINE3D line;
 
-        float D = DenierToDiameter(yarn.thickness, yarn.filaments) * 41.0f * m_nZoom;
+        float D = DenierToDiameter(yarn.thickness, yarn.filaments) * Common.DOT_PER_CM * m_nZoom;
 
         // Higher layers make larger loops: layer 0 scales by 0.8, layer 2 by 1.2.
         float UL = (0.8f + 0.2f * Layer);
@@ -521,7 +519,7 @@ public class SimulationRender
 
         // D depends only on the yarn and zoom, so every segment of one piece gets the same
         // thickness.
-        float D = DenierToDiameter(yarn.thickness, yarn.filaments) * 41.0f * m_nZoom;
+        float D = DenierToDiameter(yarn.thickness, yarn.filaments) * Common.DOT_PER_CM * m_nZoom;
 
         line = new LINE3D();
         line.Layer = layer;
@@ -596,7 +594,7 @@ public class SimulationRender
 
         LINE3D line;
 
-        float D = DenierToDiameter(yarn.thickness, yarn.filaments) * 41.0f * m_nZoom;
+        float D = DenierToDiameter(yarn.thickness, yarn.filaments) * Common.DOT_PER_CM * m_nZoom;
 
         line = new LINE3D();
         line.Layer = layer;

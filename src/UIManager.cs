@@ -109,13 +109,12 @@ public class UIManager : MonoBehaviour
         byte[] bytes = screenCap.EncodeToPNG();
         Destroy(screenCap);
 
-        string sDirPath = path;
-        DirectoryInfo di = new DirectoryInfo(sDirPath);
+        DirectoryInfo di = new DirectoryInfo(path);
         if (!di.Exists)
         {
             di.Create();
         }
-        File.WriteAllBytes(sDirPath + fileName, bytes);
+        File.WriteAllBytes(path + fileName, bytes);
 
         uiObjectParent.SetActive(true);
 

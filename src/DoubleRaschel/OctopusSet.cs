@@ -355,8 +355,6 @@ namespace DoubleRaschel
             c2 /= zr;
             c3 /= zr;
 
-            zr = 1.0f;
-
             float q = (c1 * c1 - 3 * c2) / 9;
             float r = (2 * c1 * c1 * c1 - 9 * c1 * c2 + 27 * c3) / 54;
 
@@ -581,8 +579,6 @@ namespace DoubleRaschel
             c1 /= zr;
             c2 /= zr;
             c3 /= zr;
-
-            zr = 1.0f;
 
             float q = (c1 * c1 - 3 * c2) / 9;
             float r = (2 * c1 * c1 * c1 - 9 * c1 * c2 + 27 * c3) / 54;

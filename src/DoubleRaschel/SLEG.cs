@@ -96,8 +96,8 @@ namespace DoubleRaschel
             triangles.AddRange(new int[] { 2, 1, 0, 0, 3, 2 });
             for (int i = 0; i < numPoints; i++)
             {
-                float t = (float)i / (float)numPoints;
-                float t2 = (i + 1.0f) / (float)numPoints;
+                float t = (float)i / numPoints;
+                float t2 = (i + 1.0f) / numPoints;
                 // Points are scaled by 0.01 into world units, which matches the 0.01 in
                 // halfyarnwidth.
                 Vector3 point1 = DRMath.CalculateCubicBezierPoint(t, p0*0.01f, p1*0.01f, p2*0.01f, p3*0.01f);
